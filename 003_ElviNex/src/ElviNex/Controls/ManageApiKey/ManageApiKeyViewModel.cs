@@ -1,0 +1,109 @@
+using Caliburn.Micro;
+using ElviNex.Services;
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace ElviNex.Controls.ManageApiKey
+{
+    /// <summary>
+    /// Dialog content for entering, testing and saving the API key; hideDialog closes the hosting
+    /// dialog.
+    /// </summary>
+    public class ManageApiKeyViewModel : Screen
+    {
+        private readonly Func<Task> hideDialog;
+        private readonly ApplicationSettingsService applicationSettingsService;
+
+        public ManageApiKeyViewModel(Func<Task> hideDialog, ApplicationSettingsService applicationSettingsService)
+        {
+            this.hideDialog = hideDialog;
+            this.applicationSettingsService = applicationSettingsService;
+
+            var settings = applicationSettingsService.GetSettings();
+            this.SecurityKey = settings.ApiKey;
+        }
+
+        public string SecurityKey { get; set; }
+        /// <summary>
+        /// Saving is allowed only after a successful Test or auto fetch; editing the text clears it
+        /// again.
+        /// </summary>
+        public bool CanSave { get; set; }
+
+        public bool ShowErrorMessage { get; set; }
+
+        public async void TryToGetKey()
+        {
+            var settings = this.applicationSettingsService.GetSettings();
+            Uri uri = new Uri(settings.ApplicationUrl + "/api/auth/auto");
+            HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Get, uri);
+            HttpResponseMessage res = await AppBootstrapper.HttpClient.SendAsync(req);
+            // On failure nothing changes and no error is shown; network exceptions escape this
+            // async void method.
+            if (res.IsSuccessStatusCode)
+            {
+                this.SecurityKey = await res.Content.ReadAsStringAsync();
+                this.CanSave = true;
+                this.ShowErrorMessage = false;
+
+                NotifyOfPropertyChange(() => SecurityKey);
+                NotifyOfPropertyChange(() => CanSave);
+                NotifyOfPropertyChange(() => ShowErrorMessage);
+                return;
+            }
+        }
+
+        /// <summary>
+        /// Any edit invalidates the earlier test result, so the key must be tested again before
+        /// saving.
+        /// </summary>
+        public void TextChangedEventHandler()
+        {
+            this.CanSave = false;
+            NotifyOfPropertyChange(() => CanSave);
+        }
+
+        public async void Test()
+        {
+            var settings = applicationSettingsService.GetSettings();
+
+            Uri uri = new Uri(settings.ApplicationUrl + "/api/auth/test");
+            HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Get, uri);
+            req.Headers.Add("X-API-KEY", SecurityKey);
+            HttpResponseMessage res = await AppBootstrapper.HttpClient.SendAsync(req);
+            // Only 401 counts as a bad key; any other status, including server errors, enables
+            // Save.
+            if (res.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            {
+                this.CanSave = false;
+                this.ShowErrorMessage = true;
+
+                NotifyOfPropertyChange(() => CanSave);
+                NotifyOfPropertyChange(() => ShowErrorMessage);
+                return;
+            }
+            this.CanSave = true;
+            this.ShowErrorMessage = false;
+
+            NotifyOfPropertyChange(() => CanSave);
+            NotifyOfPropertyChange(() => ShowErrorMessage);
+        }
+
+        public async void SaveApiKey()
+        {
+            // Reads fresh settings before writing, so only ApiKey changes and other stored values
+            // are kept.
+            var settings = applicationSettingsService.GetSettings();
+            settings.ApiKey = SecurityKey;
+            applicationSettingsService.WriteSettings(settings);
+            await hideDialog();
+        }
+
+        public async void CancelApiKey()
+        {
+            await hideDialog();
+        }
+    }
+}
