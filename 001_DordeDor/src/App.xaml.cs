@@ -16,7 +16,7 @@ namespace DordeDor
 			// The log rolls daily and also starts a new file past 1 GB; only the newest 31 files
 			// are kept, in the executable's folder.
 			Log.Logger = new LoggerConfiguration()
-						.WriteTo.File(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"exporter.log.txt"), fileSizeLimitBytes: 1024 * 1024 * 1024, rollingInterval: RollingInterval.Day, retainedFileCountLimit: 31)
+						.WriteTo.File(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"exporter.log.txt"), fileSizeLimitBytes: 1024 * 1024 * 1024, rollOnFileSizeLimit: true, rollingInterval: RollingInterval.Day, retainedFileCountLimit: 31)
 						.CreateLogger();
 			Log.Information("Exporter started.");
 		}

@@ -478,7 +478,7 @@ namespace DordeDor
                 {
                     return e.GPSCoords.Select(g => new
                     {
-                        e.LicenseId,
+                        LicenseId = e.LicenseId?.Replace("\0", ""),
                         e.Useralias,
                         e.Username,
                         Timestamp = g.DateTime,
