@@ -11,6 +11,11 @@ namespace ElviNex.Controls.CreateRequest
     /// </summary>
     public partial class CreateRequestView : UserControl
     {
+        public CreateRequestView()
+        {
+            InitializeComponent();
+        }
+
         private void NumberValidationTextBox(object sender, TextCompositionEventArgs e)
         {
             Regex regex = new Regex("[^0-9]+");

@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using Microsoft.Win32;
 using ElviNex.DeviceTypeImage;
-using ElviNex.Login;
 using ElviNex.Services;
 using ElviNex.Validation;
 using CalviNor.ManageAPI;

@@ -10,6 +10,11 @@ namespace ElviNex.Controls.DeviceHealthDetails
     /// </summary>
     public partial class DeviceHealthDetailsView : UserControl
     {
+        public DeviceHealthDetailsView()
+        {
+            InitializeComponent();
+        }
+
         public void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
             Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });

@@ -12,7 +12,7 @@ namespace ElviNex.Controls.DeviceList
         /// </summary>
         public DeviceListView()
         {
-
+            InitializeComponent();
         }
     }
 }

@@ -61,7 +61,7 @@ namespace ElviNex.Controls.DeviceList
             Activated += DeviceListViewModel_Activated;
         }
 
-        private async void DeviceListViewModel_Activated(object sender, ActivationEventArgs e)
+        private async Task DeviceListViewModel_Activated(object sender, ActivationEventArgs e)
         {
             await Load();
         }

@@ -4,11 +4,9 @@ namespace ElviNex.Controls.LiveView
 {
     public partial class LiveViewView : UserControl
     {
-        /// <summary>
-        /// Its XAML holds only an empty grid.
-        /// </summary>
         public LiveViewView()
         {
+            InitializeComponent();
 
         }
     }

@@ -7,12 +7,9 @@ namespace ElviNex.Controls.RequestDetails
     /// </summary>
     public partial class RequestDetailsView : UserControl
     {
-        /// <summary>
-        /// Does not call InitializeComponent, so the XAML content is never loaded by this
-        /// constructor.
-        /// </summary>
         public RequestDetailsView()
         {
+            InitializeComponent();
         }
     }
 }

@@ -8,12 +8,9 @@ namespace ElviNex.Controls.RequestList
     /// </summary>
     public partial class RequestListView : UserControl
     {
-        /// <summary>
-        /// Does not call InitializeComponent, so the XAML content is never loaded by this
-        /// constructor.
-        /// </summary>
         public RequestListView()
         {
+            InitializeComponent();
         }
     }
 }

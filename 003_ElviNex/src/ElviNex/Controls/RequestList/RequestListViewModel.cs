@@ -71,7 +71,7 @@ namespace ElviNex.Controls.RequestList
             Activated += RequestListViewModel_Activated;
         }
 
-        private async void RequestListViewModel_Activated(object sender, ActivationEventArgs e)
+        private async Task RequestListViewModel_Activated(object sender, ActivationEventArgs e)
         {
             await Reload();
         }

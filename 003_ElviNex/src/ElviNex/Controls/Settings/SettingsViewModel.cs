@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using ElviNex.Controls.Settings.PermissionsCheck;
 using ElviNex.Controls.Settings.ServerUrl;
@@ -62,7 +63,7 @@ namespace ElviNex.Controls.Settings
         /// <summary>
         /// Any non-empty saved address counts as configured. It is not tested again here.
         /// </summary>
-        private async void SettingsViewModel_Activated(object sender, ActivationEventArgs e)
+        private async Task SettingsViewModel_Activated(object sender, ActivationEventArgs e)
         {
             string siteUri = settingsService.GetTransferUrl();
             if (!string.IsNullOrEmpty(siteUri))

@@ -9,7 +9,7 @@ namespace ElviNex.Controls.Shell
     {
         public ShellView()
         {
-
+            InitializeComponent();
         }
     }
 }

@@ -36,7 +36,7 @@ namespace ElviNex.Controls.TransferList
             Activated += TransferListViewModel_Activated;
         }
 
-        private async void TransferListViewModel_Activated(object sender, ActivationEventArgs e)
+        private async Task TransferListViewModel_Activated(object sender, ActivationEventArgs e)
         {
             await Reload();
         }

@@ -9,6 +9,7 @@ namespace ElviNex.Controls.DeviceList.Details
     {
         public DeviceDetailsView()
         {
+            InitializeComponent();
         }
     }
 }

@@ -43,7 +43,7 @@ namespace ElviNex.Controls.DeviceList.Details
             this.serverInfoService = serverInfoService;
         }
 
-        private async void DeviceDetailsViewModel_Activated(object sender, ActivationEventArgs e)
+        private async Task DeviceDetailsViewModel_Activated(object sender, ActivationEventArgs e)
         {
             await Load();
         }

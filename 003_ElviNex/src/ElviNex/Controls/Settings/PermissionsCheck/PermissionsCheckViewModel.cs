@@ -34,7 +34,7 @@ namespace ElviNex.Controls.Settings.PermissionsCheck
         /// Runs on every activation, so returning from Back and coming forward again reloads the
         /// path for the new address.
         /// </summary>
-        private async void PermissionsCheckViewModel_Activated(object sender, ActivationEventArgs e)
+        private async Task PermissionsCheckViewModel_Activated(object sender, ActivationEventArgs e)
         {
             
             try

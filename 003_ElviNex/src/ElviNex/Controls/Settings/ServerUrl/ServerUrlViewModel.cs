@@ -31,7 +31,7 @@ namespace ElviNex.Controls.Settings.ServerUrl
         /// Reloads the saved address each time the step is shown. This overwrites whatever was
         /// typed before the user went back.
         /// </summary>
-        private void ServerUrlViewModel_Activated(object sender, ActivationEventArgs e)
+        private async Task ServerUrlViewModel_Activated(object sender, ActivationEventArgs e)
         {
             this.ServerUrl = settingsService.GetTransferUrl();
         }
