@@ -81,9 +81,9 @@ namespace ElviNex.Controls.DeviceList
         public bool DeviceFilterContains(object de)
         {
             var d = de as DeviceListItem;
-            // Case-insensitive match on UnitId or Serial. A null field yields null, which "!=
-            // false" counts as a match. An empty filter shows every device.
-            return !string.IsNullOrEmpty(DeviceFilter) ? d.UnitId?.ToUpper()?.Contains(DeviceFilter.ToUpper()) != false || d.Serial?.ToUpper()?.Contains(DeviceFilter.ToUpper()) != false : true;
+            // Case-insensitive match on UnitId or Serial; a null field matches nothing. An empty
+            // filter shows every device.
+            return !string.IsNullOrEmpty(DeviceFilter) ? d.UnitId?.ToUpper()?.Contains(DeviceFilter.ToUpper()) == true || d.Serial?.ToUpper()?.Contains(DeviceFilter.ToUpper()) == true : true;
         }
 
         private string deviceFilter;
