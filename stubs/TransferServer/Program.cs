@@ -173,26 +173,38 @@ namespace TransferServer
             healthEventLogMessageCount = d.DeviceHealthEvents.Sum(e => e.HealthLogMessages.Count)
         };
 
-        private static object RequestOut(ServerData data, VideoRequest r) => new
+        private static object RequestOut(ServerData data, VideoRequest r)
         {
-            r.Id, r.Created, r.DesiredStart, r.DesiredStop, r.Cameras, r.Completed, r.DeviceId,
-            transfers = data.TransferGroups.Where(g => g.RequestId == r.Id).Sum(g => g.Items.Count),
-            deviceSerial = DeviceOf(data, r.DeviceId)?.Serial, deviceUnitId = DeviceOf(data, r.DeviceId)?.UnitId,
-            r.Requestor, r.SendEmailTo
-        };
+            var device = DeviceOf(data, r.DeviceId);
+            return new
+            {
+                r.Id, r.Created, r.DesiredStart, r.DesiredStop, r.Cameras, r.Completed, r.DeviceId,
+                transfers = data.TransferGroups.Where(g => g.RequestId == r.Id).Sum(g => g.Items.Count),
+                deviceSerial = device?.Serial, deviceUnitId = device?.UnitId,
+                r.Requestor, r.SendEmailTo
+            };
+        }
 
-        private static object GroupOut(ServerData data, TransferGroup g) => new
+        private static object GroupOut(ServerData data, TransferGroup g)
         {
-            g.RequestId, g.DeviceId, deviceSerial = DeviceOf(data, g.DeviceId)?.Serial, deviceUnitId = DeviceOf(data, g.DeviceId)?.UnitId,
-            g.Date, g.Group, itemCount = g.Items.Count
-        };
+            var device = DeviceOf(data, g.DeviceId);
+            return new
+            {
+                g.RequestId, g.DeviceId, deviceSerial = device?.Serial, deviceUnitId = device?.UnitId,
+                g.Date, g.Group, itemCount = g.Items.Count
+            };
+        }
 
-        private static object ItemOut(ServerData data, TransferGroup g, TransferItem i) => new
+        private static object ItemOut(ServerData data, TransferGroup g, TransferItem i)
         {
-            i.Id, i.Completed, transferTime = TimeSpan.FromSeconds(i.TransferTimeSeconds ?? 0), i.TransferTimeSeconds, i.Filename,
-            i.ContentLength, g.DeviceId, deviceSerial = DeviceOf(data, g.DeviceId)?.Serial, i.StorageLocationId,
-            i.StorageLocationPath, deviceUnitId = DeviceOf(data, g.DeviceId)?.UnitId
-        };
+            var device = DeviceOf(data, g.DeviceId);
+            return new
+            {
+                i.Id, i.Completed, transferTime = TimeSpan.FromSeconds(i.TransferTimeSeconds ?? 0), i.TransferTimeSeconds, i.Filename,
+                i.ContentLength, g.DeviceId, deviceSerial = device?.Serial, i.StorageLocationId,
+                i.StorageLocationPath, deviceUnitId = device?.UnitId
+            };
+        }
     }
 
     /// <summary>
