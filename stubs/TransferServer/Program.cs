@@ -1,5 +1,6 @@
 // Stand-in for the video transfer server that ElviNex talks to. It serves the operations the app
-// calls from a JSON data file, keeps changes in memory and writes nothing back:
+// calls from a JSON data file and keeps changes in memory, but for the keys handed out by
+// api/auth/auto, which it keeps in "<data file>.keys"; the data file is never written:
 //   dotnet run --project stubs/TransferServer -- --urls http://127.0.0.1:5004 stubs/TransferServer/sample-data.json
 using System.Collections.Concurrent;
 using System.Text.Json;
@@ -20,11 +21,14 @@ namespace TransferServer
     {
         /// <summary>
         /// Builds the server for a data file; <paramref name="args"/> are ASP.NET's own (such as
-        /// --urls). Every path under /api but /api/auth asks for a known X-API-KEY.
+        /// --urls). Every path under /api but /api/auth asks for a known X-API-KEY: one of apiKeys
+        /// or of the keys file beside the data file.
         /// </summary>
         public static WebApplication Build(string dataPath, string[] args)
         {
             var data = JsonSerializer.Deserialize<ServerData>(File.ReadAllText(dataPath), new JsonSerializerOptions(JsonSerializerDefaults.Web));
+            var keysPath = dataPath + ".keys";
+            if (File.Exists(keysPath)) data.ApiKeys.AddRange(File.ReadAllLines(keysPath).Where(k => k != ""));
             var builder = WebApplication.CreateBuilder(args);
             builder.Services.AddSingleton(data);
             builder.Services.AddSignalR();
@@ -56,6 +60,7 @@ namespace TransferServer
                     if (!data.AutoRegistration) return Results.Unauthorized();
                     var key = Guid.NewGuid().ToString("N");
                     data.ApiKeys.Add(key);
+                    File.AppendAllText(keysPath, key + Environment.NewLine);
                     return Results.Text(key);
                 }
             });
@@ -139,15 +144,16 @@ namespace TransferServer
         }
 
         /// <summary>
-        /// Items from..min(to, from + perPage - 1) of the list, cut at its end, as 206 with
-        /// Content-Range "items first-last/total"; 204 when that leaves nothing.
+        /// Items from..from + perPage - 1 of the list, cut at its end; to bounds the page only when
+        /// perPage is absent. Sent as 206 with Content-Range "items first-last/total"; 204 when that
+        /// leaves nothing.
         /// </summary>
         private static IResult Page<T>(HttpContext ctx, List<T> list, int? from, int? to, int? perPage)
         {
             var first = Math.Max(from ?? 0, 0);
             var last = list.Count - 1;
-            if (to != null) last = Math.Min(last, to.Value);
             if (perPage > 0) last = Math.Min(last, first + perPage.Value - 1);
+            else if (to != null) last = Math.Min(last, to.Value);
             if (first > last) return Results.NoContent();
             ctx.Response.Headers["Content-Range"] = $"items {first}-{last}/{list.Count}";
             ctx.Response.Headers["Range-Unit"] = "items";

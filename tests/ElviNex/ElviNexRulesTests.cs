@@ -47,7 +47,7 @@ namespace Tests.ElviNex
             var pager = new ListPagerViewModel(() => { pages++; return Task.CompletedTask; }, () => { pages--; return Task.CompletedTask; });
             pager.Update(new PagingHeaderResponse { From = 0, To = 19, TotalItems = 45 });
             Assert.Equal(3, pager.TotalPages);
-            Assert.Equal((1, 19), (pager.FromDisplay, pager.ToDisplay));
+            Assert.Equal((1, 20), (pager.FromDisplay, pager.ToDisplay));
             Assert.False(pager.CanPreviousPage);
 
             pager.NextPage();
@@ -71,7 +71,7 @@ namespace Tests.ElviNex
             pager.Update(new PagingHeaderResponse { From = 0, To = 0, TotalItems = 0 });
 
             Assert.Equal(1, pager.TotalPages);
-            Assert.Equal(0, pager.FromDisplay);
+            Assert.Equal((0, 0), (pager.FromDisplay, pager.ToDisplay));
             Assert.False(pager.CanNextPage);
         }
 

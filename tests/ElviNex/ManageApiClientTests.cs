@@ -72,36 +72,24 @@ namespace Tests.ElviNex
         [Fact]
         public async Task Pages_of_requests_move_the_pager_to_the_end_and_back()
         {
-            // RequestListViewModel.Reload, called back by the pager's NextPage and PreviousPage.
-            var client = server.NewClient();
-            ListPagerViewModel pager = null;
-            ICollection<VideoRequest> shown = null;
-            Task loading = null;
-            async Task Reload()
-            {
-                var response = await client.VideoRequestAllAsync(pager.From, pager.To, default, default, pager.PerPage, 1, true);
-                shown = response.Result;
-                pager.Update(response.GetRangeHeaderValues());
-            }
-            Task StartReload() => loading = Reload();
-            pager = new ListPagerViewModel(StartReload, StartReload) { From = 0, To = 2, PerPage = 2 };
+            var list = new RequestList(server.NewClient(), 1, perPage: 2);
 
-            await StartReload();
-            Assert.Equal(new[] { "r3", "r2" }, shown.Select(r => r.Id));
-            Assert.Equal((0, 1, 3), (pager.From, pager.To, pager.TotalCount));
-            Assert.True(pager.CanNextPage);
+            await list.Reload();
+            Assert.Equal(new[] { "r3", "r2" }, list.Shown.Select(r => r.Id));
+            Assert.Equal((1, 2, 3), (list.Pager.FromDisplay, list.Pager.ToDisplay, list.Pager.TotalCount));
+            Assert.True(list.Pager.CanNextPage);
 
-            pager.NextPage();
-            await loading;
-            Assert.Equal(new[] { "r1" }, shown.Select(r => r.Id));
-            Assert.Equal((2, 2, 3), (pager.From, pager.To, pager.TotalCount));
-            Assert.False(pager.CanNextPage);
-            Assert.True(shown.Single().IsComplete);
+            list.Pager.NextPage();
+            await list.Loading;
+            Assert.Equal(new[] { "r1" }, list.Shown.Select(r => r.Id));
+            Assert.Equal((3, 3, 3), (list.Pager.FromDisplay, list.Pager.ToDisplay, list.Pager.TotalCount));
+            Assert.False(list.Pager.CanNextPage);
+            Assert.True(list.Shown.Single().IsComplete);
 
-            pager.PreviousPage();
-            await loading;
-            Assert.Equal(new[] { "r3", "r2" }, shown.Select(r => r.Id));
-            Assert.False(pager.CanPreviousPage);
+            list.Pager.PreviousPage();
+            await list.Loading;
+            Assert.Equal(new[] { "r3", "r2" }, list.Shown.Select(r => r.Id));
+            Assert.False(list.Pager.CanPreviousPage);
         }
 
         [Fact]
@@ -115,10 +103,14 @@ namespace Tests.ElviNex
         }
 
         [Fact]
-        public async Task A_created_request_is_listed_pending()
+        public async Task A_created_request_is_listed_pending_on_the_whole_first_page()
         {
-            // CreateRequestViewModel.Create, then the request list reloads.
+            // CreateRequestViewModel.Create, then the request list reloads its window.
             var client = server.NewClient();
+            var list = new RequestList(client, 2, perPage: 20);
+            await list.Reload();
+            var before = list.Shown.Count;
+
             var from = new DateTime(2024, 3, 6, 8, 0, 0, DateTimeKind.Local);
             var ret = await client.VideoRequestAsync(new CreateRequestModel
             {
@@ -130,10 +122,12 @@ namespace Tests.ElviNex
                 SendEmailTo = "tester@example.com"
             });
             Assert.Equal(200, ret.StatusCode);
+            await list.Reload();
 
-            var listed = (await client.VideoRequestAllAsync(0, 20, default, default, 20, 2, true)).Result;
-
-            var request = Assert.Single(listed, r => r.Id == ret.Result.Id);
+            Assert.Equal(before + 1, list.Shown.Count);
+            Assert.Equal((1, before + 1, before + 1), (list.Pager.FromDisplay, list.Pager.ToDisplay, list.Pager.TotalCount));
+            var request = list.Shown.First();
+            Assert.Equal(ret.Result.Id, request.Id);
             Assert.Equal(new DateTimeOffset(from), request.DesiredStart);
             Assert.Equal("Door", request.Cameras);
             Assert.Equal("tester@example.com", request.SendEmailTo);
@@ -155,6 +149,38 @@ namespace Tests.ElviNex
             Assert.Equal(stopArm.ItemCount, transfers.Count);
             Assert.Equal("1_20240305-091500.avi", transfers.Single().Filename);
             Assert.Equal("2203S2DRA0042", transfers.Single().DeviceSerial);
+        }
+
+        /// <summary>
+        /// A device's request list as RequestListViewModel fills it: its pager starts at 0..20 and
+        /// calls Reload back, which asks for the pager's window and updates it from the answer.
+        /// </summary>
+        private sealed class RequestList
+        {
+            private readonly Client client;
+            private readonly int deviceId;
+
+            public RequestList(Client client, int deviceId, int perPage)
+            {
+                this.client = client;
+                this.deviceId = deviceId;
+                Pager = new ListPagerViewModel(StartReload, StartReload) { From = 0, To = 20, PerPage = perPage };
+            }
+
+            public ListPagerViewModel Pager { get; }
+
+            public ICollection<VideoRequest> Shown { get; private set; }
+
+            public Task Loading { get; private set; }
+
+            private Task StartReload() => Loading = Reload();
+
+            public async Task Reload()
+            {
+                var response = await client.VideoRequestAllAsync(Pager.From, Pager.To, default, default, Pager.PerPage, deviceId, true);
+                Shown = response.Result;
+                Pager.Update(response.GetRangeHeaderValues());
+            }
         }
 
         private sealed class BusyUiThreadContext : SynchronizationContext

@@ -32,11 +32,11 @@ namespace ElviNex.Controls.ListPager
         }
 
         /// <summary>
-        /// From is zero-based, so the first row shown is From + 1. An empty list shows 0 instead of
-        /// 1.
+        /// From and To are zero-based, so the rows shown are From + 1 to To + 1. An empty list shows
+        /// 0 instead.
         /// </summary>
         public int FromDisplay => TotalCount == 0 ? 0 : From + 1;
-        public int ToDisplay => To;
+        public int ToDisplay => TotalCount == 0 ? 0 : To + 1;
 
         private int _from = 0;
 
