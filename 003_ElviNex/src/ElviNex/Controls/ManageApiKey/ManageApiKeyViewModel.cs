@@ -45,10 +45,11 @@ namespace ElviNex.Controls.ManageApiKey
             if (res.IsSuccessStatusCode)
             {
                 this.SecurityKey = await res.Content.ReadAsStringAsync();
+                // Published first: the box's TextChanged clears CanSave before it is set.
+                NotifyOfPropertyChange(() => SecurityKey);
                 this.CanSave = true;
                 this.ShowErrorMessage = false;
 
-                NotifyOfPropertyChange(() => SecurityKey);
                 NotifyOfPropertyChange(() => CanSave);
                 NotifyOfPropertyChange(() => ShowErrorMessage);
                 return;
