@@ -168,6 +168,7 @@ namespace ElviNex.Controls.LiveView
             if (args.AddedItems.Count > 0)
             {
                 // Only the first added camera subscribes, so the selection is treated as single.
+                this.CameraNumber = args.AddedItems.Cast<DeviceCameraModel>().First().CameraNumber ?? 0;
                 _ = this.connection.InvokeAsync("AddToStreamGroup", this.Device.Serial, args.AddedItems.Cast<DeviceCameraModel>().First().CameraNumber);
                 this.ShowImageLoading = Visibility.Visible;
                 this.ShowNotActive = Visibility.Hidden;
@@ -185,8 +186,8 @@ namespace ElviNex.Controls.LiveView
         {
             try
             {
-                // Leaves the group for the camera remembered in CameraNumber;
-                // CameraSelectionChanged never sets it, so when it stays 0 this step is skipped.
+                // Leaves the group for the camera remembered in CameraNumber; while no camera has
+                // been selected it stays 0 and this step is skipped.
                 if (this.PreviousDevice != null && CameraNumber > 0)
                 {
                     await this.connection.InvokeAsync("RemoveFromStreamGroup", this.PreviousDevice.Serial, this.CameraNumber);
