@@ -72,6 +72,7 @@ namespace Tests.ElviNex
         [Fact]
         public async Task Pages_of_requests_move_the_pager_to_the_end_and_back()
         {
+            // RequestListViewModel.Reload, called back by the pager's NextPage and PreviousPage.
             var list = new RequestList(server.NewClient(), 1, perPage: 2);
 
             await list.Reload();
