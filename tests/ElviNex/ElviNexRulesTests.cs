@@ -1,4 +1,6 @@
+using System;
 using System.Threading.Tasks;
+using CalviNor.ManageAPI;
 using ElviNex.Controls.ListPager;
 using ElviNex.DeviceTypeImage;
 using ElviNex.Services;
@@ -9,7 +11,7 @@ namespace Tests.ElviNex
 {
     /// <summary>
     /// The rules that ElviNex's jobs rest on: a recorder's type from its serial, the pager's
-    /// window and the conditional e-mail check of the request form.
+    /// window, a request's date range and the conditional e-mail check of the request form.
     /// </summary>
     public class ElviNexRulesTests
     {
@@ -73,6 +75,17 @@ namespace Tests.ElviNex
             Assert.Equal(1, pager.TotalPages);
             Assert.Equal((0, 0), (pager.FromDisplay, pager.ToDisplay));
             Assert.False(pager.CanNextPage);
+        }
+
+        [Fact]
+        public void A_request_without_a_start_or_an_end_shows_the_part_it_has()
+        {
+            // The request lists' date range column.
+            var at = new DateTimeOffset(2024, 3, 6, 8, 0, 0, TimeSpan.Zero);
+            var local = new DateTimeOffset(at.LocalDateTime).ToString("g");
+
+            Assert.Equal(local + " - ", new VideoRequest { DesiredStart = at }.DateRange);
+            Assert.Equal(" - " + local, new VideoRequest { DesiredStop = at }.DateRange);
         }
 
         [Fact]

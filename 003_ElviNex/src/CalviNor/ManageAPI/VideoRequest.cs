@@ -17,8 +17,8 @@ namespace CalviNor.ManageAPI
         {
             get
             {
-                DateTime dateStart = TimeZoneInfo.ConvertTimeFromUtc(this.DesiredStart.Value.DateTime, TimeZoneInfo.Local);
-                DateTime dateStop = TimeZoneInfo.ConvertTimeFromUtc(this.DesiredStop.Value.DateTime, TimeZoneInfo.Local);
+                DateTime? dateStart = this.DesiredStart.HasValue ? TimeZoneInfo.ConvertTimeFromUtc(this.DesiredStart.Value.DateTime, TimeZoneInfo.Local) : null;
+                DateTime? dateStop = this.DesiredStop.HasValue ? TimeZoneInfo.ConvertTimeFromUtc(this.DesiredStop.Value.DateTime, TimeZoneInfo.Local) : null;
 
                 return FormatStart(dateStart) + " - " + FormatEnd(dateStart, dateStop);
             }

@@ -163,8 +163,10 @@ namespace ElviNex.Services
                     }
                     return "Failed to connect to server.";
                 }
-                catch (HttpRequestException ex)
+                catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException || ex is NotSupportedException)
                 {
+                    // A timeout ends in TaskCanceledException, a scheme other than http or https
+                    // in NotSupportedException.
                     Log.Error(ex, "Url {url} is not a valid transfer URL.", url);
                     return "Error testing connection to server.";
                 }

@@ -4,6 +4,7 @@ using ElviNex.DeviceTypeImage;
 using ElviNex.Services;
 using ElviNex.Validation;
 using CalviNor.ManageAPI;
+using MahApps.Metro.Controls.Dialogs;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -208,10 +209,12 @@ namespace ElviNex.Controls.CreateRequest
             catch (HttpRequestException ex)
             {
                 Log.Error(ex, "Error loading device");
-                await clientFactory.ShowConnectionFailed("Retry");
-                // After the connection-failed prompt the whole load is retried by calling itself.
-                // The retry has no limit, so it repeats for as long as the request keeps failing.
-                await DeviceChangedInternal();
+                // The whole load is retried by calling itself when the user picks Retry in the
+                // connection-failed prompt; closing the prompt ends it.
+                if (await clientFactory.ShowConnectionFailed("Retry") == MessageDialogResult.Affirmative)
+                {
+                    await DeviceChangedInternal();
+                }
             }
         }
 
@@ -258,10 +261,11 @@ namespace ElviNex.Controls.CreateRequest
             catch (HttpRequestException ex)
             {
                 Log.Error(ex, "Error loading devices");
-                await clientFactory.ShowConnectionFailed("Retry");
-                // A failed device-list load retries by reloading the selected device, not by
-                // calling LoadDevices again, so Devices keeps whatever it held before.
-                await DeviceChangedInternal();
+                // Retry loads the device list again.
+                if (await clientFactory.ShowConnectionFailed("Retry") == MessageDialogResult.Affirmative)
+                {
+                    await LoadDevices();
+                }
             }
         }
 

@@ -2,6 +2,7 @@ using Caliburn.Micro;
 using CalviNor.ManageAPI;
 using ElviNex.DeviceTypeImage;
 using ElviNex.Services;
+using MahApps.Metro.Controls.Dialogs;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -66,7 +67,7 @@ namespace ElviNex.Controls.DeviceHealthDetails
                     .ExecuteAsync(() => clientFactory.Get().DevicesAsync(DeviceId.Value));
                     Device = device.Result;
 
-                    var device_type = DeviceHelpers.DetermineFromSerialNumber(Device.Serial).Value;
+                    var device_type = DeviceHelpers.DetermineFromSerialNumber(Device.Serial);
 
                     var linksToUse = new string[4];
                     switch (device_type)
@@ -143,7 +144,10 @@ namespace ElviNex.Controls.DeviceHealthDetails
             {
                 Log.Error(e, $"Error loading device health");
                 var res = await clientFactory.ShowConnectionFailed("Retry");
-                await DeviceChangedInternal();
+                if (res == MessageDialogResult.Affirmative)
+                {
+                    await DeviceChangedInternal();
+                }
             }
         }
 
@@ -181,7 +185,10 @@ namespace ElviNex.Controls.DeviceHealthDetails
             {
                 Log.Error(e, $"Error loading device health");
                 var res = await clientFactory.ShowConnectionFailed("Retry");
-                await Load();
+                if (res == MessageDialogResult.Affirmative)
+                {
+                    await Load();
+                }
             }
         }
 

@@ -120,8 +120,8 @@ namespace ElviNex.Controls.DeviceList
         {
             try
             {
-                // Reload stays disabled while fetching. It is turned back on only after a
-                // successful load.
+                // Reload stays disabled while fetching. It is turned back on after a successful
+                // load, or when the user closes the connection-failed dialog.
                 CanReload = false;
 
                 // Runs under the factory's retry policy, taking a client from the factory on each
@@ -147,10 +147,16 @@ namespace ElviNex.Controls.DeviceList
             {
                 Log.Error(ex, "Error loading devices");
 
-                // Whatever button the user picks, the load is tried again. This repeats until a
-                // request gets through.
+                // Retry tries the load again; closing the dialog ends it and enables Reload.
                 MessageDialogResult res = await transferClientFactory.ShowConnectionFailed("Retry");
-                await Load();
+                if (res == MessageDialogResult.Affirmative)
+                {
+                    await Load();
+                }
+                else
+                {
+                    CanReload = true;
+                }
             }
         }
 

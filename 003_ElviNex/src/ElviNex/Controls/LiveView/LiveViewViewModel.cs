@@ -222,8 +222,11 @@ namespace ElviNex.Controls.LiveView
             {
                 Log.Error(ex, "Error loading device");
                 MessageDialogResult res = await clientFactory.ShowConnectionFailed("Retry");
-                // Retries with no limit after each dialog close, whatever the user chose.
-                await DeviceChangedInternal();
+                // Retries each time the user picks Retry.
+                if (res == MessageDialogResult.Affirmative)
+                {
+                    await DeviceChangedInternal();
+                }
             }
         }
 
@@ -238,7 +241,11 @@ namespace ElviNex.Controls.LiveView
             // frame handler reads Device.Serial and would fail while it is null.
             await DeviceChangedInternal();
             await LoadDevices();
-            await connection.StartAsync();
+            // Loaded runs again each time the view is shown again; the connection starts once.
+            if (connection.State == HubConnectionState.Disconnected)
+            {
+                await connection.StartAsync();
+            }
         }
 
         private async Task LoadDevices()
@@ -253,7 +260,10 @@ namespace ElviNex.Controls.LiveView
             {
                 Log.Error(ex, "Error loading devices");
                 MessageDialogResult res = await clientFactory.ShowConnectionFailed("Retry");
-                await LoadDevices();
+                if (res == MessageDialogResult.Affirmative)
+                {
+                    await LoadDevices();
+                }
             }
         }
     }

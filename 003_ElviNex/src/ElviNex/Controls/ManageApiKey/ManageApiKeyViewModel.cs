@@ -1,5 +1,6 @@
 using Caliburn.Micro;
 using ElviNex.Services;
+using Serilog;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -36,23 +37,30 @@ namespace ElviNex.Controls.ManageApiKey
 
         public async void TryToGetKey()
         {
-            var settings = this.applicationSettingsService.GetSettings();
-            Uri uri = new Uri(settings.ApplicationUrl + "/api/auth/auto");
-            HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Get, uri);
-            HttpResponseMessage res = await AppBootstrapper.HttpClient.SendAsync(req);
-            // On failure nothing changes and no error is shown; network exceptions escape this
-            // async void method.
-            if (res.IsSuccessStatusCode)
+            try
             {
-                this.SecurityKey = await res.Content.ReadAsStringAsync();
-                // Published first: the box's TextChanged clears CanSave before it is set.
-                NotifyOfPropertyChange(() => SecurityKey);
-                this.CanSave = true;
-                this.ShowErrorMessage = false;
+                var settings = this.applicationSettingsService.GetSettings();
+                Uri uri = new Uri(settings.ApplicationUrl + "/api/auth/auto");
+                HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Get, uri);
+                HttpResponseMessage res = await AppBootstrapper.HttpClient.SendAsync(req);
+                // On failure nothing changes and no error is shown; a server that cannot be reached
+                // is only logged.
+                if (res.IsSuccessStatusCode)
+                {
+                    this.SecurityKey = await res.Content.ReadAsStringAsync();
+                    // Published first: the box's TextChanged clears CanSave before it is set.
+                    NotifyOfPropertyChange(() => SecurityKey);
+                    this.CanSave = true;
+                    this.ShowErrorMessage = false;
 
-                NotifyOfPropertyChange(() => CanSave);
-                NotifyOfPropertyChange(() => ShowErrorMessage);
-                return;
+                    NotifyOfPropertyChange(() => CanSave);
+                    NotifyOfPropertyChange(() => ShowErrorMessage);
+                    return;
+                }
+            }
+            catch (Exception ex) when (ex is HttpRequestException || ex is UriFormatException || ex is TaskCanceledException || ex is NotSupportedException)
+            {
+                Log.Error(ex, "Unable to get a security key.");
             }
         }
 
@@ -70,13 +78,22 @@ namespace ElviNex.Controls.ManageApiKey
         {
             var settings = applicationSettingsService.GetSettings();
 
-            Uri uri = new Uri(settings.ApplicationUrl + "/api/auth/test");
-            HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Get, uri);
-            req.Headers.Add("X-API-KEY", SecurityKey);
-            HttpResponseMessage res = await AppBootstrapper.HttpClient.SendAsync(req);
-            // Only 401 counts as a bad key; any other status, including server errors, enables
-            // Save.
-            if (res.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+            HttpResponseMessage res;
+            try
+            {
+                Uri uri = new Uri(settings.ApplicationUrl + "/api/auth/test");
+                HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Get, uri);
+                req.Headers.Add("X-API-KEY", SecurityKey);
+                res = await AppBootstrapper.HttpClient.SendAsync(req);
+            }
+            catch (Exception ex) when (ex is HttpRequestException || ex is UriFormatException || ex is TaskCanceledException || ex is NotSupportedException)
+            {
+                Log.Error(ex, "Unable to test the security key.");
+                res = null;
+            }
+            // Only 401, or a server that cannot be reached, counts as a failed test; any other
+            // status, including server errors, enables Save.
+            if (res is null || res.StatusCode == System.Net.HttpStatusCode.Unauthorized)
             {
                 this.CanSave = false;
                 this.ShowErrorMessage = true;

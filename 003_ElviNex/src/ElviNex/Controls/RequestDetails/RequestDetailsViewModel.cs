@@ -187,10 +187,16 @@ namespace ElviNex.Controls.RequestDetails
             catch (HttpRequestException ex)
             {
                 Log.Error(ex, "Error loading device");
-                // The dialog result is ignored: every close of the dialog retries, with no limit,
-                // recursing once per failure.
+                // Retry loads again; closing the dialog ends the load and hides the indicator.
                 MessageDialogResult res = await transferclientFactory.ShowConnectionFailed("Retry");
-                await LoadedInternal();
+                if (res == MessageDialogResult.Affirmative)
+                {
+                    await LoadedInternal();
+                }
+                else
+                {
+                    ShowTransfersLoading = Visibility.Hidden;
+                }
             }
         }
 

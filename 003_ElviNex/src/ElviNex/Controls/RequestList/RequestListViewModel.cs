@@ -190,25 +190,36 @@ namespace ElviNex.Controls.RequestList
             {
                 Log.Error(ex, "Error loading requests");
 
-                // The dialog result is ignored. Reload always runs again, so a server that stays
-                // down keeps prompting.
+                // Reload runs again only when the user picks Retry.
                 var res = await transferClientFactory.ShowConnectionFailed("Retry");
 
-                await Reload();
+                if (res == MessageDialogResult.Affirmative)
+                {
+                    await Reload();
+                }
+                else
+                {
+                    IsLoading = false;
+                }
             }
             catch (MelneRoApiException se)
             {
                 switch (se.StatusCode)
                 {
                     // 204 means no requests match. The pager is reset to 0..0 with a total of 0,
-                    // and the list is cleared. Other API statuses are swallowed, and loading stays
-                    // set.
+                    // and the list is cleared. Other API statuses are logged and reported, and
+                    // loading ends.
                     case 204:
                         PagingContent.Update(new PagingHeaderResponse{From = 0, To = 0, TotalItems = 0});
 
                         Requests = new ObservableCollection<VideoRequest>();
                         RequestsView = CollectionViewSource.GetDefaultView(Requests);
                         IsLoading = false;
+                        break;
+                    default:
+                        Log.Error(se, "Error loading requests");
+                        IsLoading = false;
+                        await transferClientFactory.ShowConnectionFailed("OK");
                         break;
                 }
             }

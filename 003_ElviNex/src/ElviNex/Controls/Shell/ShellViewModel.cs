@@ -54,10 +54,6 @@ namespace ElviNex.Controls.Shell
             )
         {
             ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, error) => {
-                if (cert.Subject.Contains("MelneRo"))
-                {
-                    return true;
-                }
                 return error == SslPolicyErrors.None;
             };
 
@@ -212,7 +208,8 @@ namespace ElviNex.Controls.Shell
             var controller = await DialogManager.ShowProgressAsync(Application.Current.MainWindow as MahApps.Metro.Controls.MetroWindow, "Please Wait", "Verifying URL...");
             controller.SetIndeterminate();
 
-            if (((res is null || res == appSettings.GetTransferUrl()) && ApplicationSettingsService.TestIsValidUrl(url)) && (await appSettings.TestTransferUrl(url) is null))
+            // Cancel (a null result) always closes; the saved address is kept as it is.
+            if (res is null || ((res == appSettings.GetTransferUrl() && ApplicationSettingsService.TestIsValidUrl(url)) && (await appSettings.TestTransferUrl(url) is null)))
             {
                 await controller.CloseAsync();
             }

@@ -30,10 +30,6 @@ namespace ElviNex.Controls.TabShell
         {
             ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, error) =>
             {
-                if (cert.Subject.Contains("MelneRo"))
-                {
-                    return true;
-                }
                 return error == SslPolicyErrors.None;
             };
 
@@ -66,7 +62,8 @@ namespace ElviNex.Controls.TabShell
             {
                 appSettings.SetTransferServerUrl(res);
             }
-            else
+            // Asks again for an address that fails its test; cancelling or leaving it empty ends.
+            else if (!string.IsNullOrEmpty(res))
             {
                 await ShowSettingsDialog();
             }

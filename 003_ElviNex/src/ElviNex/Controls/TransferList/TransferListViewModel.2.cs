@@ -1,6 +1,7 @@
 using Caliburn.Micro;
 using CalviNor.ManageAPI;
 using ElviNex.Services;
+using MahApps.Metro.Controls.Dialogs;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -120,12 +121,25 @@ namespace ElviNex.Controls.TransferList
                     TransfersView = System.Windows.Data.CollectionViewSource.GetDefaultView(Transfers);
                     IsLoading = false;
                 }
+                else
+                {
+                    Serilog.Log.Error(se, "Error loading groups");
+                    IsLoading = false;
+                    await this.transferClientFactory.ShowConnectionFailed("OK");
+                }
             }
             catch(HttpRequestException ex)
             {
                 Serilog.Log.Error(ex,"Error loading groups");
                 var res = await this.transferClientFactory.ShowConnectionFailed("Retry");
-                await Reload();
+                if (res == MessageDialogResult.Affirmative)
+                {
+                    await Reload();
+                }
+                else
+                {
+                    IsLoading = false;
+                }
             }
         }
     }

@@ -265,7 +265,10 @@ namespace ElviNex.Controls.TransferList
                 MahApps.Metro.Controls.Dialogs.MessageDialogResult res = await transferClientFactory.ShowConnectionFailed("Retry");
 
                 // If Retry, then reattempt Execute
-                await ExpandedInternal();
+                if (res == MahApps.Metro.Controls.Dialogs.MessageDialogResult.Affirmative)
+                {
+                    await ExpandedInternal();
+                }
             }
         }
     }

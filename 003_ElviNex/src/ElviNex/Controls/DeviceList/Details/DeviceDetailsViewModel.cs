@@ -8,6 +8,7 @@ using ElviNex.Controls.TabShell;
 using ElviNex.Controls.TransferList;
 using ElviNex.DeviceTypeImage;
 using ElviNex.Services;
+using MahApps.Metro.Controls.Dialogs;
 using Serilog;
 using System;
 using System.Net.Http;
@@ -75,7 +76,10 @@ namespace ElviNex.Controls.DeviceList.Details
             {
                 Log.Error(e, $"Error loading device");
                 var res = await clientFactory.ShowConnectionFailed("Retry");
-                await Load();
+                if (res == MessageDialogResult.Affirmative)
+                {
+                    await Load();
+                }
             }
         }
 
