@@ -174,9 +174,10 @@ namespace DordeDor
                 DialogHost.OpenDialogCommand.Execute(null, ExportDialogHost);
                 ButtonProgressAssist.SetIsIndicatorVisible((sender as System.Windows.Controls.Button), true);
 
-                // The folder path is read on the UI thread before Task.Run, because the worker
-                // cannot touch the control.
+                // The folder path and the date are read on the UI thread before Task.Run, because
+                // the worker cannot touch the controls.
                 var folderPath = FolderPath.Text;
+                var selectedDate = SelectDate.SelectedDate.Value.Date;
 
                 _exportKMLCancellationTokenSource = new CancellationTokenSource();
                 var token = _exportKMLCancellationTokenSource.Token;
@@ -184,9 +185,10 @@ namespace DordeDor
                 await Task.Run(() =>
                 {
                     var directoryInfo = new DirectoryInfo(folderPath);
-                    // KML export orders files by the date in their name; CSV export orders them by
-                    // name.
+                    // Only the selected day's files are exported. KML export orders them by the
+                    // date in their name; CSV export orders them by name.
                     var files = directoryInfo.EnumerateFiles("1_*avi", SearchOption.AllDirectories)
+                        .Where(f => f.Name.GetDate() == selectedDate)
                         .Distinct()
                         .OrderBy(f => f.Name.GetDate())
                         .ToList();
@@ -430,6 +432,7 @@ namespace DordeDor
                 ButtonProgressAssist.SetIsIndicatorVisible((sender as System.Windows.Controls.Button), true);
 
                 var folderPath = FolderPath.Text;
+                var selectedDate = SelectDate.SelectedDate.Value.Date;
 
                 _exportCSVCancellationTokenSource = new CancellationTokenSource();
                 var token = _exportCSVCancellationTokenSource.Token;
@@ -438,6 +441,7 @@ namespace DordeDor
                 {
                     var directoryInfo = new DirectoryInfo(folderPath);
                     var files = directoryInfo.EnumerateFiles("1_*avi", SearchOption.AllDirectories)
+                        .Where(f => f.Name.GetDate() == selectedDate)
                         .Distinct()
                         .OrderBy(f => f.Name)
                         .ToList();
