@@ -42,10 +42,14 @@ namespace Tests
         [Fact]
         public void Reads_a_700_series_file_as_the_exporter_does()
         {
+            var text = RecorderFile.Record700(Sentence, 1614945605);
+            // The last of the ten 18-byte motion-sensor samples from offset 256, then the end string.
+            BitConverter.GetBytes(1614945606u).CopyTo(text, 256 + 9 * 18);
+            RecorderFile.Text("END", 16).CopyTo(text, 436);
             var path = new RecorderFile()
                 .RecordInfo("LIC-700")
                 .Frame(4)
-                .TextChunk(RecorderFile.Record700(Sentence, 1614945605))
+                .TextChunk(text)
                 .Write(directory, "1_2021-03-05-12-00-00.avi");
 
             var data = new AVIReader().Read700(path);
@@ -57,6 +61,8 @@ namespace Tests
             Assert.Equal(11.5167m, Math.Round(record.GPSInfo.Longitude, 4));
             Assert.Equal(new DateTimeOffset(2021, 3, 5, 12, 0, 5, TimeSpan.Zero), record.GPSInfo.DateTime);
             Assert.Equal(new DateTime(2021, 3, 5, 12, 0, 5, DateTimeKind.Utc), record.TimeStamp);
+            Assert.Equal(1614945606u, record.GSensorData[9].Seconds);
+            Assert.Equal("END", record.EndString.TrimEnd('\0'));
         }
 
         [Fact]

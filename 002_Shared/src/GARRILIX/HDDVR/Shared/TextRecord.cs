@@ -178,7 +178,10 @@ namespace GARRILIX.HDDVR.Shared
         private double CalculateOffset(DateTime gpsTimeInUtc, DateTime fileStartLocalTime)
         {
             var diff = gpsTimeInUtc - fileStartLocalTime;
-            if ((diff.Seconds > 50 || diff.Seconds < 10) && (diff.Minutes >= 59 || diff.Minutes <= 1 || (diff.Minutes >= 29 && diff.Minutes <= 31)))
+            // The check reads the size of the gap, so a local start later than GPS time (east of
+            // UTC) is held to the same rule.
+            var gap = diff.Duration();
+            if ((gap.Seconds > 50 || gap.Seconds < 10) && (gap.Minutes >= 59 || gap.Minutes <= 1 || (gap.Minutes >= 29 && gap.Minutes <= 31)))
             {
                 return Math.Round(diff.TotalHours * -1, 1);
             }
@@ -219,8 +222,8 @@ namespace GARRILIX.HDDVR.Shared
     public class GSensorData
     {
         /// <summary>
-        /// Reads 18 bytes per sample in this order: seconds, milliseconds, a 16-bit value, then
-        /// signed X, Y and Z.
+        /// Reads 18 bytes per sample in this order: seconds, milliseconds, a 16-bit value, signed
+        /// X, Y and Z, then two bytes that no field holds.
         /// </summary>
         public GSensorData(BinaryReader br)
         {
@@ -230,6 +233,7 @@ namespace GARRILIX.HDDVR.Shared
             X = br.ReadInt16();
             Y = br.ReadInt16();
             Z = br.ReadInt16();
+            br.ReadBytes(2);
         }
 
         /// <summary>
