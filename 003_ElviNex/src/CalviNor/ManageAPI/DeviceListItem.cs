@@ -18,7 +18,7 @@ namespace CalviNor.ManageAPI {
             get
             {
                 if (this.LastConnected.HasValue)
-                    return TimeZoneInfo.ConvertTimeFromUtc(this.LastConnected.Value.DateTime, TimeZoneInfo.Local);
+                    return TimeZoneInfo.ConvertTimeFromUtc(this.LastConnected.Value.UtcDateTime, TimeZoneInfo.Local);
                 else
                     return null;    
             }

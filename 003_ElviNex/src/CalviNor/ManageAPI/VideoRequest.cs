@@ -17,8 +17,8 @@ namespace CalviNor.ManageAPI
         {
             get
             {
-                DateTime? dateStart = this.DesiredStart.HasValue ? TimeZoneInfo.ConvertTimeFromUtc(this.DesiredStart.Value.DateTime, TimeZoneInfo.Local) : null;
-                DateTime? dateStop = this.DesiredStop.HasValue ? TimeZoneInfo.ConvertTimeFromUtc(this.DesiredStop.Value.DateTime, TimeZoneInfo.Local) : null;
+                DateTime? dateStart = this.DesiredStart.HasValue ? TimeZoneInfo.ConvertTimeFromUtc(this.DesiredStart.Value.UtcDateTime, TimeZoneInfo.Local) : null;
+                DateTime? dateStop = this.DesiredStop.HasValue ? TimeZoneInfo.ConvertTimeFromUtc(this.DesiredStop.Value.UtcDateTime, TimeZoneInfo.Local) : null;
 
                 return FormatStart(dateStart) + " - " + FormatEnd(dateStart, dateStop);
             }
@@ -52,7 +52,7 @@ namespace CalviNor.ManageAPI
         public DateTime CreatedLocal {
             get 
             {
-                return TimeZoneInfo.ConvertTimeFromUtc(this.Created.Value.DateTime, TimeZoneInfo.Local);
+                return TimeZoneInfo.ConvertTimeFromUtc(this.Created.Value.UtcDateTime, TimeZoneInfo.Local);
             }
         }
         /// <summary>
@@ -65,7 +65,7 @@ namespace CalviNor.ManageAPI
                 if (this.Completed == null)
                     return "Pending";
                 else
-                    return "Completed - " + TimeZoneInfo.ConvertTimeFromUtc(this.Completed.Value.DateTime, TimeZoneInfo.Local).ToString("g");
+                    return "Completed - " + TimeZoneInfo.ConvertTimeFromUtc(this.Completed.Value.UtcDateTime, TimeZoneInfo.Local).ToString("g");
             }
         }
 

@@ -18,10 +18,11 @@ namespace ElviNex.Services
 
             var pathToLogFolder = GetLogFolder();
 
-            // Settings from the app config are read first, then the file sink is added on top.
+            // Settings from the app config are read first, then the file sink is added on top. A
+            // new file is started each 10 MB; the newest 31 are kept.
             Log.Logger = new LoggerConfiguration()
                 .ReadFrom.AppSettings()
-                .WriteTo.File(pathToLogFolder + "\\elviNexLog.txt", fileSizeLimitBytes: 10000000, retainedFileCountLimit: 31)
+                .WriteTo.File(pathToLogFolder + "\\elviNexLog.txt", fileSizeLimitBytes: 10000000, rollOnFileSizeLimit: true, retainedFileCountLimit: 31)
                 .CreateLogger();
 
             Log.Information("Starting up.");
@@ -38,9 +39,10 @@ namespace ElviNex.Services
         public static string GetOSFriendlyName()
         {
             string result = string.Empty;
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
+            using ManagementObjectCollection results = searcher.Get();
             // Only the first result is used; if WMI returns none the result is an empty string.
-            foreach (ManagementObject os in searcher.Get())
+            foreach (ManagementObject os in results)
             {
                 result = os["Caption"].ToString();
                 break;

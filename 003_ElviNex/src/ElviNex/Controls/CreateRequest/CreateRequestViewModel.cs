@@ -229,8 +229,8 @@ namespace ElviNex.Controls.CreateRequest
             {
                 // Starts the window 5 minutes before the device last connected, in local time, so
                 // the default clip covers the lead-up to that connection. LastConnected is
-                // converted from UTC using its DateTime part.
-                From = TimeZoneInfo.ConvertTimeFromUtc(Device.LastConnected.Value.AddMinutes(-5).DateTime, TimeZoneInfo.Local);
+                // converted from its UTC time.
+                From = TimeZoneInfo.ConvertTimeFromUtc(Device.LastConnected.Value.AddMinutes(-5).UtcDateTime, TimeZoneInfo.Local);
             }
             else
             {

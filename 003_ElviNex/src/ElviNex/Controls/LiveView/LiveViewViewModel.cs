@@ -169,7 +169,14 @@ namespace ElviNex.Controls.LiveView
             {
                 // Only the first added camera subscribes, so the selection is treated as single.
                 this.CameraNumber = args.AddedItems.Cast<DeviceCameraModel>().First().CameraNumber ?? 0;
-                _ = this.connection.InvokeAsync("AddToStreamGroup", this.Device.Serial, args.AddedItems.Cast<DeviceCameraModel>().First().CameraNumber);
+                // A failed join is logged and shows the camera picker again, after this handler.
+                _ = this.connection.InvokeAsync("AddToStreamGroup", this.Device.Serial, args.AddedItems.Cast<DeviceCameraModel>().First().CameraNumber)
+                    .ContinueWith(t =>
+                    {
+                        Log.Error(t.Exception, "Error joining the camera's stream");
+                        this.ShowImageLoading = Visibility.Hidden;
+                        this.ShowSelectCamera = Visibility.Visible;
+                    }, System.Threading.CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
                 this.ShowImageLoading = Visibility.Visible;
                 this.ShowNotActive = Visibility.Hidden;
                 this.ShowSelectCamera = Visibility.Hidden;

@@ -316,9 +316,9 @@ namespace ElviNex.Controls.TransferList
         public DateTime? CompletedLocal {
             get
             {
-                // Converts from UTC to local time using only the DateTime part of the value.
+                // Converts the value's UTC time to local time.
                 if (!Completed.HasValue) return null;
-                else return TimeZoneInfo.ConvertTimeFromUtc(Completed.Value.DateTime, TimeZoneInfo.Local);
+                else return TimeZoneInfo.ConvertTimeFromUtc(Completed.Value.UtcDateTime, TimeZoneInfo.Local);
             }
         }
 

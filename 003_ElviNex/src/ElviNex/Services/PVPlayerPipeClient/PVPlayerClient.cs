@@ -27,8 +27,9 @@ namespace ElviNex.Services.PVPlayerPipeClient
             try
             {
                 DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-                // Looks for the player in the parent of the application's own folder.
-                FileInfo f = dir.Parent.GetFiles("pvPlayer.exe").First();
+                // Looks for the player in the parent of the application's own folder; with no
+                // parent, First gets null and throws ArgumentNullException.
+                FileInfo f = (dir.Parent?.GetFiles("pvPlayer.exe")).First();
                 path = f.FullName;
             }
             catch (ArgumentNullException e)
@@ -73,7 +74,7 @@ namespace ElviNex.Services.PVPlayerPipeClient
         /// </summary>
         public static void SendOpenFolderCommand(string folder)
         {
-            NamedPipeServerStream pipeServer = new NamedPipeServerStream($"pvplayer_pipe", PipeDirection.InOut, 1, PipeTransmissionMode.Byte);
+            using NamedPipeServerStream pipeServer = new NamedPipeServerStream($"pvplayer_pipe", PipeDirection.InOut, 1, PipeTransmissionMode.Byte);
             pipeServer.WaitForConnection();
             // Sends the path as UTF-16 with a trailing null character as the end marker.
             var bytes = Encoding.Unicode.GetBytes($"{folder}\0");
