@@ -32,7 +32,7 @@ namespace DordeDor
         CancellationTokenSource _exportCSVCancellationTokenSource;
         /// <summary>
         /// KML colours are written as aabbggrr, not rrggbb, so the first byte is alpha. There are
-        /// ten entries, one for each value GetFirstDigit can return.
+        /// ten entries, one for each value GetLastDigit can return.
         /// </summary>
         private static List<string> ColorsHex = new List<string>() {
             "ff1400D2",
@@ -242,10 +242,10 @@ namespace DordeDor
         }
 
         /// <summary>
-        /// Returns the last decimal digit of |n|, not the first, so the result is always 0 to 9.
+        /// Returns the last decimal digit of |n|, so the result is always 0 to 9.
         /// Example: 13 becomes "13", then '3', then 3.
         /// </summary>
-        private int GetFirstDigit(int n)
+        private int GetLastDigit(int n)
         {
             return Convert.ToInt32(Math.Abs(n).ToString().Last().ToString());
         }
@@ -255,7 +255,7 @@ namespace DordeDor
         /// </summary>
         private Color32 GetColor(int index)
         {
-            return Color32.Parse(ColorsHex[GetFirstDigit(index)]);
+            return Color32.Parse(ColorsHex[GetLastDigit(index)]);
         }
 
         private void MakeKML(List<DVRExportInfo> exportInfo, string destinationFile)
