@@ -10,10 +10,9 @@ namespace DordeDor.Extensions
             // The first two characters come before the date and are skipped, so "xx2021-03-05..."
             // reads as 2021-03-05. Names shorter than the date throw rather than return null.
             filename = filename.Substring(2);
-            var result = DateTime.Today;
             // The dashed form is tried first. Its first eight characters, such as "2021-03-",
             // never parse as yyyyMMdd.
-            if (filename[4] == '-' && DateTime.TryParseExact(filename.Substring(0, 10), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
+            if (filename[4] == '-' && DateTime.TryParseExact(filename.Substring(0, 10), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var result))
                 return result;
 
             if (DateTime.TryParseExact(filename.Substring(0, 8), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
@@ -24,8 +23,7 @@ namespace DordeDor.Extensions
         public static bool Is700Series(this string filename)
         {
             filename = filename.Substring(2);
-            var result = DateTime.Today;
-            if (filename[4] == '-' && DateTime.TryParseExact(filename.Substring(0, 10), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
+            if (filename[4] == '-' && DateTime.TryParseExact(filename.Substring(0, 10), "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out _))
                 return true;
 
             return false;
@@ -34,9 +32,8 @@ namespace DordeDor.Extensions
         public static bool Is800Series(this string filename)
         {
             filename = filename.Substring(2);
-            var result = DateTime.Today;
             // Dashed names fail here, so this and Is700Series never both return true.
-            if (DateTime.TryParseExact(filename.Substring(0, 8), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
+            if (DateTime.TryParseExact(filename.Substring(0, 8), "yyyyMMdd", CultureInfo.InvariantCulture, DateTimeStyles.None, out _))
                 return true;
 
             return false;
