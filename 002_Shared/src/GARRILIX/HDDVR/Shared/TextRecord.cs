@@ -164,9 +164,8 @@ namespace GARRILIX.HDDVR.Shared
                 // Set last, so a date or time parse failure also leaves this at zero.
                 MagneticVariationDegrees = ToDecimalOrDefault(split[10], 0);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var s = $"error parsing GPRMC sentence {e.Message} {sentence}";
             }
         }
 
@@ -191,8 +190,7 @@ namespace GARRILIX.HDDVR.Shared
         private static decimal ToDecimalOrDefault(string src, decimal def)
         {
             if (string.IsNullOrEmpty(src)) { return def; }
-            var dest = def;
-            if (!decimal.TryParse(src, out dest))
+            if (!decimal.TryParse(src, out var dest))
             {
                 return def;
             }
