@@ -29,7 +29,7 @@ namespace ElviNex
         public AppBootstrapper() : base(true)
         {
             Initialize();
-            bool result = Services.PVPlayerHelpers.IsPlayerRunning();
+            Services.PVPlayerHelpers.IsPlayerRunning();
 
         }
 

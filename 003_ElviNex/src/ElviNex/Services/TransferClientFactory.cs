@@ -27,7 +27,7 @@ namespace ElviNex.Services
         {
             // A 204 (no content) API exception is not retried, since retrying cannot change an
             // empty answer; every other exception is.
-            AsyncRetryPolicy retryPolicy = Policy
+            return Policy
               .Handle<Exception>(ex => 
               {
                   if (ex.GetType() == typeof(MelneRoApiException))
@@ -48,7 +48,6 @@ namespace ElviNex.Services
               {
                   Log.Error(ex, "Connection issue. Retrying in {timespan}", timespan);
               });
-            return retryPolicy;
 
         }
         public async Task<MessageDialogResult> ShowConnectionFailed(string buttonText = "Retry")

@@ -83,7 +83,6 @@ namespace ElviNex.Controls.DeviceHealthDetails
                             break;
 
                     }
-                    var isBodycam4 = device_type == DeviceType.BC4;
 
                     List<DeviceHealthDisplayInfo> healthEvents = new List<DeviceHealthDisplayInfo>();
 
@@ -164,9 +163,6 @@ namespace ElviNex.Controls.DeviceHealthDetails
                 .ExecuteAsync(() => clientFactory.Get().DevicesAsync(DeviceId!.Value));
                 Device = device.Result;
                 NotifyOfPropertyChange(() => Device);
-
-                var device_type = DeviceHelpers.DetermineFromSerialNumber(Device.Serial);
-                var isBodycam4 = device_type == DeviceType.BC4;
 
                 DeviceHealthInfo = new DeviceHealthInfo
                 {

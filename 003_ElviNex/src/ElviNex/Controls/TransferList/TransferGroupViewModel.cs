@@ -148,7 +148,7 @@ namespace ElviNex.Controls.TransferList
                 {
                     if (dataGrid.SelectedItems != null && dataGrid.SelectedItems.Count == 1) { 
                         var dataGridRow = dataGrid.ItemContainerGenerator.ContainerFromItem(dataGrid.SelectedItem) as System.Windows.Controls.DataGridRow;
-                        var transferItem = (TransferItemDisplay)(object)dataGridRow.DataContext;
+                        var transferItem = (TransferItemDisplay)dataGridRow.DataContext;
 
                         // Check if serial indicates BC4 device
                         var dType = DeviceHelpers.DetermineFromSerialNumber(transferItem.DeviceSerial);
